@@ -1,0 +1,7 @@
+namespace xAiService.Constants
+{
+    public struct ConfigurationNodeNames
+    {
+        public const string AI_SERVICE_NODE = "AIServiceConfiguration";
+    }
+}

@@ -1,0 +1,18 @@
+using xAiService.Configurations;
+using xCommons.Extensions;
+
+namespace xAiService.Extensions
+{
+    public static class ModelExtensions
+    {
+        public static bool IsValid(this XAIServiceConfiguration source)
+        {
+            bool result = !source.IsNull()
+                && !source.Url.IsNullOrEmpty()
+                && source.Url.IsValidUrl()
+                ;
+
+            return result;
+        }
+    }
+}
