@@ -27,9 +27,10 @@ namespace xAiService.Services
             Configuration = configuration;
         }
 
-        public Task<ChatResponse> GetResponseAsync(string prompt, CancellationToken cancellationToken = default)
+        public async Task<ChatResponse> GetResponseAsync(string prompt, CancellationToken cancellationToken = default)
         {
-            throw new NotSupportedException();
+            string response = await GetTextResponseAsync(prompt, cancellationToken);
+            return new ChatResponse(new ChatMessage(ChatRole.Assistant, response));
         }
 
         public async Task<string> GetTextResponseAsync(string prompt, CancellationToken cancellationToken = default)
