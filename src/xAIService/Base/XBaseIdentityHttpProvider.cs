@@ -159,7 +159,7 @@ namespace xAiService.Base
                     }
                     if (supportRefreshingTokens && resp.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        bool isRefreshed = request.Parameters.Any(rp => rp.Name == XParam.IsRefreshed.GetStringValue() && @rp.Value!.ToString()!.ToNormalString() == true.ToJSON());
+                        bool isRefreshed = request.Parameters.Any(rp => rp.Name == XParam.IsRefreshed.GetStringValue() && rp.Value!.ToString()!.ToNormalString() == true.ToJSON());
                         Logger.LogInformation($"isRefreshed: {isRefreshed}");
                         XTokenResponse? tokens = null;
                         var accessToken = request.Parameters.FirstOrDefault(rp => rp.Name!.ToNormalString() == "Authorization".ToNormalString())?.Value?.ToString();
@@ -243,7 +243,7 @@ cancellationToken);
                     }
                     if (supportRefreshingTokens && resp.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        bool isRefreshed = request.Parameters.Any(rp => rp.Name == XParam.IsRefreshed.GetStringValue() && @rp.Value!.ToString()!.ToNormalString() == true.ToJSON());
+                        bool isRefreshed = request.Parameters.Any(rp => rp.Name == XParam.IsRefreshed.GetStringValue() && rp.Value!.ToString()!.ToNormalString() == true.ToJSON());
                         Logger.LogInformation($"isRefreshed: {isRefreshed}");
                         XTokenResponse? tokens = null;
                         var accessToken = request.Parameters.FirstOrDefault(rp => rp.Name!.ToNormalString() == "Authorization".ToNormalString())?.Value?.ToString();
