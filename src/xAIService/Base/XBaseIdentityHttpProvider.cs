@@ -180,7 +180,7 @@ namespace xAiService.Base
                             request.AddHeader(XParam.IsRefreshed.GetStringValue(), true.ToJSON());
                             XTokenResponse? refreshedTokens = await identityProvider.RefreshTokens(tokens!);
                             client = GetRestClient(refreshedTokens);
-                            client.Timeout = -1;
+                            client.Timeout = Timeout.Infinite;
 
                             return await RunRestRequest<T>(client, request, method);
                         }
@@ -264,7 +264,7 @@ cancellationToken);
                             request.AddHeader(XParam.IsRefreshed.GetStringValue(), true.ToJSON());
                             XTokenResponse? refreshedTokens = await identityProvider.RefreshTokens(tokens!);
                             client = GetRestClient(refreshedTokens);
-                            client.Timeout = -1;
+                            client.Timeout = Timeout.Infinite;
 
                             return await RunRestRequestByResponse<T>(client, request, method);
                         }
