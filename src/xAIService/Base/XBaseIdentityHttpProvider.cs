@@ -49,7 +49,6 @@ namespace xAiService.Base
 
         public HttpClient GetHttpClient()
         {
-            HttpClient? client = null;
             var clientHandler = new System.Net.Http.HttpClientHandler
             {
                 ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) =>
@@ -60,8 +59,7 @@ namespace xAiService.Base
                 },
                 ClientCertificateOptions = System.Net.Http.ClientCertificateOption.Manual
             };
-            client = new System.Net.Http.HttpClient(clientHandler);
-            return client;
+            return new System.Net.Http.HttpClient(clientHandler);
         }
 
         public RestClient GetRestClient(XTokenResponse? tokens = null)
@@ -131,7 +129,7 @@ namespace xAiService.Base
 
         public async Task<T?> RunRestRequest<T>(RestClient client, RestRequest request, XHttpMethod method, bool supportRefreshingTokens = true, CancellationToken cancellationToken = default)
         {
-            T? response = await Task.Run(async () =>
+            return await Task.Run(async () =>
             {
                 IRestResponse? resp = null;
                 switch (method)
@@ -202,17 +200,14 @@ namespace xAiService.Base
                     XException.ProxyServerError.Throw();
                 }
 
-                T? result = resp!.Content!.FromJSON<T>();
-                return result;
+                return resp!.Content!.FromJSON<T>();
             },
 cancellationToken);
-
-            return response;
         }
 
         public async Task<XBaseRestResponse<T>?> RunRestRequestByResponse<T>(RestClient client, RestRequest request, XHttpMethod method, bool supportRefreshingTokens = true, CancellationToken cancellationToken = default)
         {
-            XBaseRestResponse<T>? response = await Task.Run(async () =>
+            return await Task.Run(async () =>
             {
                 IRestResponse? resp = null;
 
@@ -286,18 +281,13 @@ cancellationToken);
                     XException.ProxyServerError.Throw();
                 }
 
-                var result = new XBaseRestResponse<T>()
+                return new XBaseRestResponse<T>()
                 {
                     Response = resp,
                     Model = resp!.Content!.FromJSON<T>()
                 };
-
-
-                return result;
             },
 cancellationToken);
-
-            return response;
         }
 
         public string? GetUserSelectByParam(XActionRequest model, bool forceNotNull = true, ICollection<xIdentityModels.Constants.XUserSelectBy>? excludes = null)

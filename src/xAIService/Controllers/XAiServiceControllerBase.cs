@@ -33,8 +33,7 @@ namespace xAiService.Controllers
             }
             catch (Exception ex)
             {
-                ActionResult result = GetExceptionActionResult(ex);
-                return result;
+                return GetExceptionActionResult(ex);
             }
         }
     }

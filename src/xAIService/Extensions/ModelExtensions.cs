@@ -7,12 +7,10 @@ namespace xAiService.Extensions
     {
         public static bool IsValid(this XAIServiceConfiguration source)
         {
-            bool result = !source.IsNull()
+            return !source.IsNull()
                 && !source.Url.IsNullOrEmpty()
                 && source.Url.IsValidUrl()
                 ;
-
-            return result;
         }
     }
 }

@@ -40,8 +40,7 @@ namespace xAiService.Services
             RestClient client = GetRestClient();
             RestRequest request = GetRestRequet(XAiApiEndpoint.Ask, true, queryStrings: new Dictionary<string, string>() { { XAiApiQueryParams.Prompt, prompt } });
 
-            string response = await RunRestRequest<string>(client, request, XHttpMethod.GET, true, cancellationToken);
-            return response;
+            return await RunRestRequest<string>(client, request, XHttpMethod.GET, true, cancellationToken);
         }
     }
 }
